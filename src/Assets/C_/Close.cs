@@ -1,0 +1,26 @@
+using System.Net.Mime;
+using UnityEngine;
+
+public class Close : MonoBehaviour
+{
+    public GameObject CloseWindow;
+    public GameObject CloseBtn;
+
+
+    public void CloseClicked()
+    {
+        CloseWindow.SetActive(true);
+        CloseBtn.SetActive(false);
+    }
+
+    public void RealCloseClicked()
+    {
+        Application.Quit();
+    }
+
+    public void CancelClicked()
+    {
+        CloseBtn.SetActive(true);
+        CloseWindow.SetActive(false);
+    }
+}
