@@ -89,16 +89,17 @@ public static class Program
         var widgets = Widgets(root);
         var target = words.Length < 2 ? null
             : int.TryParse(words[1], out int n) && n >= 1 && n <= widgets.Count ? widgets[n - 1] : widgets.FirstOrDefault(g => g.name == words[1]);
+        string verb = words.Length > 0 ? words[0] : "";
         var field = target?.GetComponent<InputField>();
         var toggle = target?.GetComponent<Toggle>();
-        if (words.Length > 0 && words[0] == "click" && target?.GetComponent<Button>() != null) target.GetComponent<Button>().onClick.Invoke();
-        else if (words.Length > 0 && words[0] == "type" && field != null)
+        if (verb == "click" && target?.GetComponent<Button>() != null) target.GetComponent<Button>().onClick.Invoke();
+        else if (verb == "type" && field != null)
         {
             field.Select();
             field.text = words.Length > 2 ? words[2] : "";
             field.onEndEdit.Invoke(field.text);
         }
-        else if (words.Length > 0 && words[0] == "toggle" && toggle != null) toggle.isOn = !toggle.isOn;
+        else if (verb == "toggle" && toggle != null) toggle.isOn = !toggle.isOn;
         else Console.WriteLine(target == null && words.Length > 1 ? "Nothing visible is called " + words[1] : Usage);
     }
 }

@@ -96,4 +96,12 @@ public abstract class ConsoleTest : IDisposable
         Do("click " + site);
         RunUntil(() => Obj("MonitorLogin").activeSelf);
     }
+
+    protected void Login(string site, string password)
+    {
+        OpenLogin(site);
+        Do("type Ac guide");
+        Do("type Pw " + password);
+        Do("click Login");
+    }
 }

@@ -145,10 +145,7 @@ public class JobTests : ConsoleTest
     [Fact]
     public void LoginAndLogout_SwapTheFormAndTheNavButtons()
     {
-        OpenLogin("Site1");
-        Do("type Ac guide");
-        Do("type Pw 1234");
-        Do("click Login");
+        Login("Site1", "1234");
         RunUntil(() => Obj("MonitorLogin/Success").activeSelf);
         Assert.False(Obj("MonitorLogin/Form").activeSelf);
         Assert.False(Obj("MonitorLogin/User").activeSelf);
@@ -179,10 +176,7 @@ public class JobTests : ConsoleTest
     [Fact]
     public void PopUp_ARefusedLoginsMessageFadesAfter2sAndGoesAfter5s()
     {
-        OpenLogin("Site0");
-        Do("type Ac guide");
-        Do("type Pw wrong");
-        Do("click Login");
+        Login("Site0", "wrong");
         RunUntil(() => Children("MonitorLogin/PopParent").Count == 1);
         var pop = Children("MonitorLogin/PopParent")[0].GetComponent<Text>();
         Assert.Equal("帳號或密碼錯誤", pop.text);
