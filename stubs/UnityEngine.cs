@@ -101,7 +101,6 @@ namespace UnityEngine
             foreach (var c in components) c.destroyed = true;
             all.Remove(this);
             foreach (var child in transform.children.ToList()) child.gameObject.Die();
-            Refresh();
             transform.SetParent(null);
         }
 
