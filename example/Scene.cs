@@ -102,6 +102,7 @@ public static class Scene
         ml.Form = Make("Form", ml.gameObject);
         ml.Ac = Field("Ac", ml.Form);
         ml.Pw = Field("Pw", ml.Form);
+        ml.Ca = Field("Ca", ml.Form);
         Btn("Login", ml.Form, ml.LoginRequest);
         ml.Success = Make("Success", ml.gameObject, false);
         Label("Done", ml.Success, "登入成功");

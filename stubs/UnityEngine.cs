@@ -153,6 +153,7 @@ namespace UnityEngine
 
         bool awoken, started;
         internal bool enabledNow;
+        public bool isActiveAndEnabled => enabledNow;
         List<Routine> routines = new List<Routine>();
         List<Invoker> invokes = new List<Invoker>();
 
@@ -217,6 +218,7 @@ namespace UnityEngine
                 if (invokes.Contains(i) && Time.time >= i.due)
                 {
                     i.due = Time.time + i.rate;
+                    if (i.rate < 0) invokes.Remove(i);
                     Call(i.method);
                 }
         }
@@ -238,6 +240,9 @@ namespace UnityEngine
         }
 
         public void StopAllCoroutines() => routines = new List<Routine>();
+
+        public void Invoke(string method, float time) =>
+            invokes.Add(new Invoker { method = method, due = Time.time + time, rate = -1 });
 
         public void InvokeRepeating(string method, float time, float repeatRate) =>
             invokes.Add(new Invoker { method = method, due = Time.time + time, rate = repeatRate });

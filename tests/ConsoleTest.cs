@@ -102,6 +102,7 @@ public abstract class ConsoleTest : IDisposable
         OpenLogin(site);
         Do("type Ac guide");
         Do("type Pw " + password);
+        Do("type Ca 5678");
         Do("click Login");
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -107,12 +108,23 @@ public class JobTests : ConsoleTest
         media.panoBall.SetActive(false);
         Assert.True(material.mainTexture == null);
 
+        // With the server down, a failed request is sent again after a second, and not while hidden.
         var loader = media.panoBall.GetComponent<PanoLoader>();
         string url = loader.PanoUrl;
         loader.PanoUrl = ClosedUrl();
-        loader.RequestImage();
+        var errors = new StringWriter();
+        var stderr = Console.Error;
+        Console.SetError(errors);
+        media.panoBall.SetActive(true);
+        RunUntil(() => errors.ToString().Contains("Request Finished with Error!"));
         Run(0.5f);
         Assert.True(material.mainTexture == null);
+        media.panoBall.SetActive(false);
+        Run(2);
+        Console.SetError(stderr);
+        Assert.Single(Regex.Matches(errors.ToString(), "Request Finished with Error!"));
+
+        media.panoBall.SetActive(true);
         loader.PanoUrl = url;
         RunUntil(() => material.mainTexture != null);
     }
@@ -159,7 +171,7 @@ public class JobTests : ConsoleTest
         Assert.True(Obj("MonitorLogin/User").activeSelf);
         Assert.True(Obj("Nav/HomeBtn").activeSelf);
         Assert.True(Obj("Nav/BackBtn").activeSelf);
-        Assert.Equal(new[] { "log guide in to private site 1", "log out of private site 1" }, VRServer.Passed.Skip(1));
+        Assert.Equal(new[] { "log guide in to private site 1 with code 5678", "log out of private site 1" }, VRServer.Passed.Skip(1));
     }
 
     [Fact]

@@ -61,7 +61,7 @@ public static class VRServer
             var form = await req.ReadFormAsync();
             bool ok = Data["users"].AsArray().Any(u => (string)u["username"] == form["username"].ToString() && (string)u["password"] == form["password"].ToString());
             if (ok) loggedIn.Add(form["key"]);
-            return Reply(ok, "帳號或密碼錯誤", "log " + form["username"] + " in to private site " + form["key"]);
+            return Reply(ok, "帳號或密碼錯誤", "log " + form["username"] + " in to private site " + form["key"] + " with code " + form["code"]);
         });
         app.MapPost("/logout", async (HttpRequest req) =>
         {

@@ -9,6 +9,7 @@ public class PanoLoader : MonoBehaviour
     public void RequestImage()
     {
         var request = new HTTPRequest(new System.Uri(PanoUrl), (req, resp) => {
+            if (this == null || !isActiveAndEnabled) return;
             switch (req.State)
             {
                 // The request finished without any problem.
@@ -20,22 +21,22 @@ public class PanoLoader : MonoBehaviour
                 // The request finished with an unexpected error. The request's Exception property may contain more info about the error.
                 case HTTPRequestStates.Error:
                     Debug.LogError("Request Finished with Error! " + (req.Exception != null ? (req.Exception.Message + "\n" + req.Exception.StackTrace) : "No Exception"));
-                    this.RequestImage();
+                    Invoke("RequestImage", 1.0f);
                     break;
                 // The request aborted, initiated by the user.
                 case HTTPRequestStates.Aborted:
                     Debug.LogWarning("Request Aborted!");
-                    this.RequestImage();
+                    Invoke("RequestImage", 1.0f);
                     break;
                 // Connecting to the server is timed out.
                 case HTTPRequestStates.ConnectionTimedOut:
                     Debug.LogError("Connection Timed Out!");
-                    this.RequestImage();
+                    Invoke("RequestImage", 1.0f);
                     break;
                 // The request didn't finished in the given time.
                 case HTTPRequestStates.TimedOut:
                     Debug.LogError("Processing the request Timed Out!");
-                    this.RequestImage();
+                    Invoke("RequestImage", 1.0f);
                     break;
             }
         }) {
@@ -56,6 +57,7 @@ public class PanoLoader : MonoBehaviour
 
     void OnDisable()
     {
+        CancelInvoke("RequestImage");
         Destroy(this.GetComponent<MeshRenderer>().material.mainTexture);
     }
 }

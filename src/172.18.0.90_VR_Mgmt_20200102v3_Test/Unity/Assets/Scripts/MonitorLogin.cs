@@ -82,7 +82,7 @@ public class MonitorLogin : MonoBehaviour
         request.AddField("key", ind.ToString());
         request.AddField("username", Ac.GetComponent<InputField>().text);
         request.AddField("password", Pw.GetComponent<InputField>().text);
-        request.AddField("code", Pw.GetComponent<InputField>().text);
+        request.AddField("code", Ca.GetComponent<InputField>().text);
         request.ConnectTimeout = TimeSpan.FromMilliseconds(1500);
         request.Timeout = TimeSpan.FromSeconds(3);
         request.DisableCache = true;
