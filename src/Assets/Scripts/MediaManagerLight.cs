@@ -42,7 +42,7 @@ public class MediaManagerLight : MonoBehaviour
 
 	public void LoadFile(VRData.File Fo)
 	{
-		if (Fo.type == 4)
+		if (Fo.type == (int)FileType.Picture)
 		{
 			StartCoroutine(LoadPicture(Fo));
 		}
@@ -59,7 +59,7 @@ public class MediaManagerLight : MonoBehaviour
 			switch (side)
 			{
 				case Side.X:
-					if (player.Control.GetCurrentTimeMs() > (float)MediaManagerLight.Side.Y * msPerFrame)
+					if (player.Control.GetCurrentTimeMs() > (float)Side.Y * msPerFrame)
 					{
 						player.Rewind(false);
 					}
@@ -67,7 +67,7 @@ public class MediaManagerLight : MonoBehaviour
 				case Side.Y:
 					if (player.Control.GetCurrentTimeMs() >= videoLength)
 					{
-						SetFrame((int)MediaManagerLight.Side.Y);
+						SetFrame((int)Side.Y);
 					}
 					break;
 				default:
@@ -88,10 +88,10 @@ public class MediaManagerLight : MonoBehaviour
 		player.Stop();
 		video.SetActive(true);
 		panoBall.SetActive(false);
-		string fileType = System.IO.Path.GetExtension(fo.path);
-		fileType = fileType.ToUpper();
+		string extension = System.IO.Path.GetExtension(fo.path);
+		extension = extension.ToUpper();
 
-		if (fileType == ".MOV" || fileType == ".AVI" || fileType == ".MP4")
+		if (extension == ".MOV" || extension == ".AVI" || extension == ".MP4")
 		{
 			player.OpenVideoFromFile(MediaPlayer.FileLocation.AbsolutePathOrURL, fo.path);
 			player.Play();
@@ -120,10 +120,10 @@ public class MediaManagerLight : MonoBehaviour
 		StopAllCoroutines();
 		player.Stop();
 		video.SetActive(false);
-		string fileType = System.IO.Path.GetExtension(fo.path);
-		fileType = fileType.ToUpper();
+		string extension = System.IO.Path.GetExtension(fo.path);
+		extension = extension.ToUpper();
 
-		if (fileType == ".JPG" || fileType == ".PNG" || fileType == ".BMP")
+		if (extension == ".JPG" || extension == ".PNG" || extension == ".BMP")
 		{
 			Debug.Log("Loaded : " + fo.path);
 			panoBall.GetComponent<PanoLoader>().PanoUrl = fo.path;
@@ -166,7 +166,7 @@ public class MediaManagerLight : MonoBehaviour
 			switch (side)
 			{
 				case Side.X:
-					if (player.Control.GetCurrentTimeMs() < ((int)MediaManagerLight.Side.Y - 1) * msPerFrame)
+					if (player.Control.GetCurrentTimeMs() < ((int)Side.Y - 1) * msPerFrame)
 					{
 						pass = true;
 					}
@@ -176,7 +176,7 @@ public class MediaManagerLight : MonoBehaviour
 					}
 					break;
 				case Side.Y:
-					if (player.Control.GetCurrentTimeMs() > (int)MediaManagerLight.Side.Y * msPerFrame)
+					if (player.Control.GetCurrentTimeMs() > (int)Side.Y * msPerFrame)
 					{
 						pass = true;
 					}
