@@ -17,7 +17,6 @@ public class MonitorMenu : MonoBehaviour
     public void BrowseClick(int ind)
     {
         PrivateRequest(ind);
-        return;
     }
 
     public void PrivateRequest(int ind)
@@ -68,6 +67,5 @@ public class MonitorMenu : MonoBehaviour
         request.Timeout = TimeSpan.FromSeconds(5);
         request.DisableCache = true;
         request.Send();
-        return;
     }
 }
