@@ -23,7 +23,7 @@ public class InfoClass : MonoBehaviour
     public InfoData DLIfs;
 
     //Table
-    private Pager pg = new JW.Pager(0, 1, 10, 10);
+    private Pager pg = new Pager(0, 1, 10, 10);
     private List<GameObject> li = new List<GameObject>();
     public Vector3 tablePos;
     public float tableYOffset;
